@@ -1,0 +1,73 @@
+// Stand-in for the mod loader, BepInEx: the plug-in attribute, the plug-in base with its
+// logger, and the loader's own part that creates a plug-in and enables it.
+using System;
+using System.Linq;
+using System.Reflection;
+using BepInEx.Logging;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            this.Version = Version;
+        }
+    }
+
+    public abstract class BaseUnityPlugin
+    {
+        protected ManualLogSource Logger { get; }
+
+        protected BaseUnityPlugin()
+        {
+            Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+        }
+    }
+}
+
+namespace BepInEx.Bootstrap
+{
+    public static class Chainloader
+    {
+        // Creates the plug-in that the mod's assembly marks, and enables it as the engine does.
+        public static BaseUnityPlugin LoadPlugin(Assembly assembly)
+        {
+            Type type = assembly.GetTypes().First(t => t.IsDefined(typeof(BepInPlugin)));
+            BaseUnityPlugin plugin = (BaseUnityPlugin)Activator.CreateInstance(type);
+            type.GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(plugin, null);
+            return plugin;
+        }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource
+    {
+        public string SourceName { get; }
+
+        public ManualLogSource(string sourceName)
+        {
+            SourceName = sourceName;
+        }
+
+        public void LogDebug(object data) => Log("Debug", data);
+
+        public void LogMessage(object data) => Log("Message", data);
+
+        public void LogError(object data) => Log("Error", data);
+
+        private void Log(string level, object data)
+        {
+            Console.WriteLine("[" + level + ":" + SourceName + "] " + data);
+        }
+    }
+}
