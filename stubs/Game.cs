@@ -120,19 +120,13 @@ public class AbstractPhysicalObject
         public override string ToString() => value;
     }
 
-    public readonly World world;
     public readonly AbstractObjectType type;
-    public readonly UpdatableAndDeletable realizedObject;
     public readonly Vector2 pos;
-    public readonly int ID;
 
     public AbstractPhysicalObject(World world, AbstractObjectType type, UpdatableAndDeletable realizedObject, Vector2 pos, int ID)
     {
-        this.world = world;
         this.type = type;
-        this.realizedObject = realizedObject;
         this.pos = pos;
-        this.ID = ID;
     }
 }
 

@@ -113,7 +113,6 @@ namespace Menu.Remix.MixedUI
         }
 
         public readonly string text;
-        public readonly bool bigText;
         public FLabelAlignment alignment;
         public LabelVAlignment verticalAlignment;
         public bool autoWrap;
@@ -122,7 +121,6 @@ namespace Menu.Remix.MixedUI
         {
             this.text = text;
             this.alignment = alignment;
-            this.bigText = bigText;
         }
     }
 
