@@ -196,7 +196,7 @@ public class Creature : UpdatableAndDeletable
 
 public class Player : Creature
 {
-    private const int pyroJumpLimit = 10;
+    private const int PYRO_JUMP_LIMIT = 10;
 
     public string SlugCatClass;
     public readonly AbstractPhysicalObject[] grasps = new AbstractPhysicalObject[2];
@@ -267,7 +267,7 @@ public class Player : Creature
         {
             pyroParryCooldown -= 1f;
         }
-        if (wantsJump && !pyroJumpped && pyroJumpCooldown <= 0f && pyroJumpCounter < pyroJumpLimit)
+        if (wantsJump && !pyroJumpped && pyroJumpCooldown <= 0f && pyroJumpCounter < PYRO_JUMP_LIMIT)
         {
             pyroJumpped = true;
             pyroJumpCounter++;
