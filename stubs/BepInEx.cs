@@ -34,12 +34,11 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         // Creates the plug-in that the mod's assembly marks, and enables it as the engine does.
-        public static BaseUnityPlugin LoadPlugin(Assembly assembly)
+        public static void LoadPlugin(Assembly assembly)
         {
             Type type = assembly.GetTypes().First(t => t.IsDefined(typeof(BepInPlugin)));
             BaseUnityPlugin plugin = (BaseUnityPlugin)Activator.CreateInstance(type);
             type.GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(plugin, null);
-            return plugin;
         }
     }
 }
