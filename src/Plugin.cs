@@ -1,7 +1,6 @@
 using BepInEx;
 using System;
 using UnityEngine;
-using On;
 using BepInEx.Logging;
 using MonoMod.Cil;
 using MoreSlugcats;
@@ -28,7 +27,7 @@ namespace opArtificer
         {
             Logger = base.Logger;
             Logger.LogDebug("[" + AUTHOR + "] OP artificer has started.");
-            On.RainWorld.OnModsInit += RainWorld_OnModsInit; ;
+            On.RainWorld.OnModsInit += RainWorld_OnModsInit;
         }
 
         private static void RainWorld_OnModsInit(On.RainWorld.orig_OnModsInit orig, RainWorld self)
