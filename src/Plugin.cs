@@ -122,7 +122,7 @@ namespace opArtificer
                 Creature creature = bomb.room.physicalObjects[m][n] as Creature;
                 // Only Artificer players are spared, and only while the toggle is on. Every other
                 // creature still dies.
-                if (!(Options.immuneSingularity.Value && creature is Player && (creature as Player).SlugCatClass == MoreSlugcatsEnums.SlugcatStatsName.Artificer))
+                if (!(Options.immuneSingularity.Value && creature is Player player && player.SlugCatClass == MoreSlugcatsEnums.SlugcatStatsName.Artificer))
                 {
                     creature.Die();
                 }
@@ -168,7 +168,7 @@ namespace opArtificer
                     artificerBase.room.PlaySound(SoundID.Drop_Bug_Grab_Creature, artificerBase.mainBodyChunk, false, 1f, 0.76f);
                     // Damage 2f matches the "deal 2 damage" option text. The hit carries a zero
                     // momentum vector.
-                    creature.Violence(artificerBase.bodyChunks[0], new UnityEngine.Vector2?(new UnityEngine.Vector2(0f, 0f)), creature.firstChunk, null, Creature.DamageType.Explosion, 2f, 15f);
+                    creature.Violence(artificerBase.bodyChunks[0], new Vector2(0f, 0f), creature.firstChunk, null, Creature.DamageType.Explosion, 2f, 15f);
                 }
             });
         }
