@@ -170,10 +170,10 @@ public class JobTests
     {
         Room room = new Room(new RainWorldGame());
         Player artificer = Artificer(room);
-        Player survivor = new Player(room, new Vector2(80, 100)) { SlugCatClass = "White" };
+        Player otherPlayer = new Player(room, new Vector2(80, 100)) { SlugCatClass = "White" };
         Creature creature = new Creature(room, new Vector2(140, 100));
         new SingularityBomb(room, new Vector2(120, 100), artificer).Explode();
-        return new[] { artificer.dead, survivor.dead, creature.dead };
+        return new[] { artificer.dead, otherPlayer.dead, creature.dead };
     }
 
     private static Player JumpThriceThenParry(out int jumps)
